@@ -513,7 +513,7 @@ namespace OMS_AutoUpdate
             if (noticeShow)
             {
                 Process pc = new Process();
-                pc.StartInfo.WorkingDirectory = Application.StartupPath + @"\";
+                pc.StartInfo.WorkingDirectory = Path.GetDirectoryName(Application.StartupPath + @"\");
                 pc.StartInfo.FileName = dau.GetUpdateNoticeShow_appName();
                 pc.Start();
             }
