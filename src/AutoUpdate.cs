@@ -118,7 +118,7 @@ namespace OMS_AutoUpdate
         {
             this.Location = new Point(282, 230);
 
-            if (GetProcesCheck())
+            if (GetProcesCheck() || GetOMS_ProcesCheck())
             {
                 Environment.Exit(0);
             }

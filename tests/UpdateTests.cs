@@ -11,30 +11,11 @@ namespace OMS_AutoUpdate.Tests
 	[TestFixture]
 	public class UpdateTests
 	{
-		private static readonly DataSet served = ReadServedVersions();
-
-		private static DataSet ReadServedVersions()
-		{
-			DataSet ds = new DataSet();
-			ds.ReadXml(Path.Combine(Updater.Root, "stubs/Versions.xml"));
-			return ds;
-		}
-
-		private static string ServedVersion(string table, string fileName)
-		{
-			return (string)served.Tables[table].Select("FileName = '" + fileName + "'")[0]["Version"];
-		}
-
-		private static string CurrentUpdaterVersion()
-		{
-			return "[VersionAutoUpdate]\nOMS_AutoUpdate.exe=" + ServedVersion("dsVersionAutoUpdate", "OMS_AutoUpdate.exe") + "\n";
-		}
-
 		[Test]
 		public void UpdatesOmsAndSelfUpdaterFilesThenStartsOms()
 		{
-			using(Updater updater = new Updater(CurrentUpdaterVersion()
-				+ "[Version]\nOMS_Client.exe=" + ServedVersion("dsVersion", "OMS_Client.exe") + "\n"))
+			using(Updater updater = new Updater(Updater.CurrentUpdaterVersion()
+				+ "[Version]\nOMS_Client.exe=" + Updater.ServedVersion("dsVersion", "OMS_Client.exe") + "\n"))
 			{
 				string recorded = Path.Combine(updater.Folder, "OMS_Client.exe");
 				File.Copy(Path.Combine(Updater.ServedFiles, "OMS_Client.exe"), recorded);
@@ -50,7 +31,7 @@ namespace OMS_AutoUpdate.Tests
 				foreach(string table in new string[] { "dsVersion", "dsVersionAutoSelfUpdate" })
 				{
 					string section = table.Substring(2);
-					foreach(DataRow row in served.Tables[table].Rows)
+					foreach(DataRow row in Updater.Served.Tables[table].Rows)
 					{
 						string name = (string)row["FileName"];
 						Assert.AreEqual(row["Version"], ini.IniReadValue(section, name, versionFile), section + " " + name);

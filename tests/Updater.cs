@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -14,6 +15,7 @@ namespace OMS_AutoUpdate.Tests
 	{
 		public static readonly string Root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Updater).Assembly.Location), "../.."));
 		public static readonly string ServedFiles = Path.Combine(Root, "stubs/files");
+		public static readonly DataSet Served = ReadServedVersions();
 		public const string VersionFile = "OMS_Version.ini";
 		public readonly string Folder;
 		private Process process;
@@ -26,6 +28,26 @@ namespace OMS_AutoUpdate.Tests
 			string config = File.ReadAllText(Path.Combine(Root, "bin/OMS_AutoUpdate.exe.config"));
 			File.WriteAllText(Path.Combine(Folder, "OMS_AutoUpdate.exe.config"), config.Replace("http://127.0.0.1:8080/AutoUpdate.asmx", serviceUrl));
 			File.WriteAllText(Path.Combine(Folder, VersionFile), versionFile);
+		}
+
+		private static DataSet ReadServedVersions()
+		{
+			DataSet ds = new DataSet();
+			ds.ReadXml(Path.Combine(Root, "stubs/Versions.xml"));
+			return ds;
+		}
+
+		public static string ServedVersion(string table, string fileName)
+		{
+			return (string)Served.Tables[table].Select("FileName = '" + fileName + "'")[0]["Version"];
+		}
+
+		/// <summary>
+		/// 업데이트 프로그램 자체는 최신으로 적힌 버전 파일(자체 업데이트를 건너뛴다)
+		/// </summary>
+		public static string CurrentUpdaterVersion()
+		{
+			return "[VersionAutoUpdate]\nOMS_AutoUpdate.exe=" + ServedVersion("dsVersionAutoUpdate", "OMS_AutoUpdate.exe") + "\n";
 		}
 
 		public void Start()
@@ -48,8 +70,13 @@ namespace OMS_AutoUpdate.Tests
 		/// </summary>
 		public static string Answer(string caption)
 		{
-			PressKey(caption, "ctrl+c");
-			string text = Command("xclip", "-o -selection clipboard");
+			string before = Command("xclip", "-o -selection clipboard", true);
+			string text = before;
+			for(int i = 0; i < 10 && (text.Length == 0 || text == before); i++)
+			{
+				PressKey(caption, "ctrl+c");
+				text = Command("xclip", "-o -selection clipboard", true);
+			}
 			Command("xdotool", "key Return");
 			Thread.Sleep(1000);
 			return text;
@@ -60,9 +87,28 @@ namespace OMS_AutoUpdate.Tests
 		/// </summary>
 		public static void PressKey(string caption, string key)
 		{
-			string window = Command("xdotool", "search --sync --onlyvisible --name \"^" + caption + "$\"").Split('\n')[0];
 			Thread.Sleep(500);
-			Command("xdotool", "windowfocus --sync " + window + " key " + key);
+			Command("xdotool", "windowfocus --sync " + FindWindow(caption) + " key " + key);
+		}
+
+		/// <summary>
+		/// caption 제목의 보이는 창을 30초까지 기다린다(xdotool --name 은 한글 제목을 찾지 못해 제목을 하나씩 비교한다).
+		/// 창이 보이기 전에는 짧게 사는 프로세스를 띄우지 않는다: 시작 검사가 프로세스 목록을 읽는 중에 끝나는 프로세스는 그 검사를 깨뜨린다.
+		/// </summary>
+		private static string FindWindow(string caption)
+		{
+			Command("xdotool", "search --sync --onlyvisible --name .");
+			for(int i = 0; i < 100; i++)
+			{
+				foreach(string window in Command("xdotool", "search --onlyvisible --name .", true).Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+				{
+					if(Command("xdotool", "getwindowname " + window, true).TrimEnd('\n') == caption)
+						return window;
+				}
+				Thread.Sleep(300);
+			}
+			Assert.Fail("no window " + caption);
+			return null;
 		}
 
 		/// <summary>
@@ -87,16 +133,17 @@ namespace OMS_AutoUpdate.Tests
 			return names;
 		}
 
-		public static string Command(string file, string arguments)
+		public static string Command(string file, string arguments, bool mayFail = false)
 		{
 			ProcessStartInfo info = new ProcessStartInfo("timeout", "30 " + file + " " + arguments);
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
+			info.RedirectStandardError = true;
 			using(Process p = Process.Start(info))
 			{
 				string output = p.StandardOutput.ReadToEnd();
 				p.WaitForExit();
-				Assert.AreEqual(0, p.ExitCode, file + " " + arguments + " failed");
+				Assert.IsTrue(mayFail || p.ExitCode == 0, file + " " + arguments + " failed");
 				return output;
 			}
 		}
