@@ -31,6 +31,7 @@ namespace OMS_AutoUpdate.Tests
 				{
 					updater.Start();
 					StringAssert.Contains(message, Updater.Answer("프로그램 중복 실행."));
+					// 종료 코드는 보지 않는다: Mono 는 Environment.Exit 때 주인 있는 메시지 상자의 종료자에서 GDI+ 오류로 255 를 낼 때가 있다.
 					updater.WaitForExit();
 					Assert.AreEqual(untouched, updater.Files());
 				}

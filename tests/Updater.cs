@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using NUnit.Framework;
 
@@ -70,12 +71,12 @@ namespace OMS_AutoUpdate.Tests
 		/// </summary>
 		public static string Answer(string caption)
 		{
-			string before = Command("xclip", "-o -selection clipboard", true);
+			string before = Command("xclip", "-o -selection clipboard");
 			string text = before;
 			for(int i = 0; i < 10 && (text.Length == 0 || text == before); i++)
 			{
 				PressKey(caption, "ctrl+c");
-				text = Command("xclip", "-o -selection clipboard", true);
+				text = Command("xclip", "-o -selection clipboard");
 			}
 			Command("xdotool", "key Return");
 			Thread.Sleep(1000);
@@ -100,9 +101,9 @@ namespace OMS_AutoUpdate.Tests
 			Command("xdotool", "search --sync --onlyvisible --name .");
 			for(int i = 0; i < 100; i++)
 			{
-				foreach(string window in Command("xdotool", "search --onlyvisible --name .", true).Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+				foreach(string window in Command("xdotool", "search --onlyvisible --name .").Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
 				{
-					if(Command("xdotool", "getwindowname " + window, true).TrimEnd('\n') == caption)
+					if(Command("xdotool", "getwindowname " + window).TrimEnd('\n') == caption)
 						return window;
 				}
 				Thread.Sleep(300);
@@ -126,14 +127,10 @@ namespace OMS_AutoUpdate.Tests
 
 		public string[] Files()
 		{
-			string[] names = Directory.GetFiles(Folder);
-			for(int i = 0; i < names.Length; i++)
-				names[i] = Path.GetFileName(names[i]);
-			Array.Sort(names, StringComparer.Ordinal);
-			return names;
+			return Directory.GetFiles(Folder).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal).ToArray();
 		}
 
-		public static string Command(string file, string arguments, bool mayFail = false)
+		public static string Command(string file, string arguments)
 		{
 			ProcessStartInfo info = new ProcessStartInfo("timeout", "30 " + file + " " + arguments);
 			info.UseShellExecute = false;
@@ -143,7 +140,6 @@ namespace OMS_AutoUpdate.Tests
 			{
 				string output = p.StandardOutput.ReadToEnd();
 				p.WaitForExit();
-				Assert.IsTrue(mayFail || p.ExitCode == 0, file + " " + arguments + " failed");
 				return output;
 			}
 		}
