@@ -453,7 +453,7 @@ namespace OMS_AutoUpdate
             if (this.statusForm.InvokeRequired)
             {
                 System.Windows.Forms.MethodInvoker delegateCloseStatus = new System.Windows.Forms.MethodInvoker(CloseStatusForm);
-                this.BeginInvoke(delegateCloseStatus);
+                this.statusForm.BeginInvoke(delegateCloseStatus);
             }
             else
             {

@@ -278,8 +278,8 @@ namespace OMS_AutoUpdate
 		private void SetStatus(int currCount, int totalCount, long currSize, long currSizeForThisFile, long totalSize, long currFileSize, string currFileName)
 		{
 			//현재 프로그레스 바를 증가시킨다.
-			int currValue = (int)(((long)100 * currSize) / totalSize);
-			int currValueForThisFile = (int)(((long)100 * currSizeForThisFile) / currFileSize);
+			int currValue = totalSize > 0 ? (int)Math.Min(100, ((long)100 * currSize) / totalSize) : 0;
+			int currValueForThisFile = currFileSize > 0 ? (int)Math.Min(100, ((long)100 * currSizeForThisFile) / currFileSize) : 0;
 			
 			SetLabelFile(string.Format("{0} 파일 다운로드중. {1}% 완료", currFileName, currValueForThisFile));
 			SetLabelTotal(string.Format("전체 {0}% 완료. ({1}/{2}개 진행중) {3}/{4} KByte"
@@ -324,10 +324,10 @@ namespace OMS_AutoUpdate
 					//파일 스트림을 받는다.
 					string targetPath = GetPathInFolder(folder, downloadList[i]);
 					WebRequest request = WebRequest.Create(updatePath + "/" + downloadList[i]);
-					WebResponse response = request.GetResponse();
-					Stream resStream = response.GetResponseStream();
-					FileStream fs = new FileStream(targetPath, FileMode.Create);
-					
+					using(WebResponse response = request.GetResponse())
+					using(Stream resStream = response.GetResponseStream())
+					using(FileStream fs = new FileStream(targetPath, FileMode.Create))
+					{
 					//파일을 다운로드한다.
 					long currivedSize = 0;
 					byte[] data = new byte[1024];					
@@ -351,16 +351,17 @@ namespace OMS_AutoUpdate
 							break;
 						}
 					}
+					}
 				}
 				SetVersionIniWrite(startUpdate);
 				OnSend(true,startUpdate);
-				this.Close();
+				this.BeginInvoke(new MethodInvoker(this.Close));
 			}
 			catch(Exception ee)
 			{
 				MessageBox.Show(ee.Message + "\n\n관리자에게 문의하여 주십시오.","AutoUpdate",MessageBoxButtons.OK,MessageBoxIcon.Error);				
                 OnSend(false, startUpdate);
-				this.Close();
+				this.BeginInvoke(new MethodInvoker(this.Close));
 			}
 		}
 
@@ -396,10 +397,10 @@ namespace OMS_AutoUpdate
 					//파일 스트림을 받는다.
 					string targetPath = GetPathInFolder(folder, downloadList[i]);
 					WebRequest request = WebRequest.Create(updatePath + "/" + downloadList[i]);
-					WebResponse response = request.GetResponse();
-					Stream resStream = response.GetResponseStream();
-					FileStream fs = new FileStream(targetPath, FileMode.Create);
-					
+					using(WebResponse response = request.GetResponse())
+					using(Stream resStream = response.GetResponseStream())
+					using(FileStream fs = new FileStream(targetPath, FileMode.Create))
+					{
 					//파일을 다운로드한다.
 					long currivedSize = 0;
 					byte[] data = new byte[1024];					
@@ -423,16 +424,17 @@ namespace OMS_AutoUpdate
 							break;
 						}
 					}
+					}
 				}
 				SetVersionIniWrite(startUpdate);
 				OnSend(true, startUpdate);
-				this.Close();
+				this.BeginInvoke(new MethodInvoker(this.Close));
 			}
 			catch(Exception ee)
 			{
 				MessageBox.Show(ee.Message + "\n\n관리자에게 문의하여 주십시오.","AutoUpdate",MessageBoxButtons.OK,MessageBoxIcon.Error);				
 				 OnSend(false, startUpdate);
-				this.Close();
+				this.BeginInvoke(new MethodInvoker(this.Close));
 			}
 		}
 		/// <summary>

@@ -1,7 +1,9 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using NUnit.Framework;
 
 namespace OMS_AutoUpdate.Tests
@@ -65,6 +67,23 @@ namespace OMS_AutoUpdate.Tests
 			finally
 			{
 				silentService.Stop();
+			}
+		}
+
+		[Test]
+		public void FailedDownloadClosesProgressWindowAndEnds()
+		{
+			using(Updater updater = new Updater(Updater.CurrentUpdaterVersion()))
+			{
+				Directory.CreateDirectory(Path.Combine(updater.Folder, "OMS_Client.exe"));
+				updater.Start();
+				StringAssert.Contains("관리자에게 문의하여 주십시오.", Updater.Answer("AutoUpdate"));
+				for(int i = 0; i < 20 && Updater.WindowNames().Contains("다운로드"); i++)
+					Thread.Sleep(500);
+				CollectionAssert.DoesNotContain(Updater.WindowNames(), "다운로드");
+				StringAssert.Contains("OMS 프로그램이 업데이트 되어야", Updater.Answer("AutoUpdate"));
+				Assert.AreEqual(0, updater.WaitForExit());
+				Assert.AreEqual(untouched, updater.Files());
 			}
 		}
 

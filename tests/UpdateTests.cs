@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Text.RegularExpressions;
 using NUnit.Framework;
 
 namespace OMS_AutoUpdate.Tests
@@ -40,6 +42,29 @@ namespace OMS_AutoUpdate.Tests
 					}
 				}
 				Assert.IsFalse(File.Exists(Path.Combine(updater.Folder, "OMS_Client.omsc")));
+				Assert.AreEqual(new string[] { "OMS_Client.exe", "OMS_UpdateNoticeShow.exe" }, updater.Started(2));
+			}
+		}
+
+		[Test]
+		public void FilesSentWithoutTheirLengthShowProgressWithinHundredPercent()
+		{
+			using(Updater updater = new Updater(Updater.CurrentUpdaterVersion(), "http://127.0.0.1:8081/AutoUpdate.asmx"))
+			{
+				updater.Start();
+				List<int> shown = new List<int>();
+				while(!updater.HasExited)
+				{
+					foreach(string name in Updater.WindowNames())
+					{
+						Match percent = Regex.Match(name, @"(-?\d+)% 완료");
+						if(percent.Success)
+							shown.Add(int.Parse(percent.Groups[1].Value));
+					}
+				}
+				Assert.AreEqual(0, updater.WaitForExit());
+				CollectionAssert.IsNotEmpty(shown);
+				Assert.That(shown, Is.All.InRange(0, 100));
 				Assert.AreEqual(new string[] { "OMS_Client.exe", "OMS_UpdateNoticeShow.exe" }, updater.Started(2));
 			}
 		}

@@ -66,6 +66,19 @@ namespace OMS_AutoUpdate.Tests
 			return process.ExitCode;
 		}
 
+		public bool HasExited
+		{
+			get { return process.HasExited; }
+		}
+
+		/// <summary>
+		/// 보이는 창과 컨트롤들의 제목(하나라도 보일 때까지 기다린다)
+		/// </summary>
+		public static string[] WindowNames()
+		{
+			return Command("xdotool", "search --sync --onlyvisible --name . getwindowname %@").Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+		}
+
 		/// <summary>
 		/// caption 제목의 창을 기다려 메시지 글을 읽고 Enter 로 답한다.
 		/// </summary>
