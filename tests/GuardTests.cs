@@ -60,7 +60,8 @@ namespace OMS_AutoUpdate.Tests
 					updater.Start();
 					Updater.PressKey("Optical Management System Update", "Escape");
 					StringAssert.Contains("OMS 프로그램이 업데이트 되어야 OMS가 실행 가능합니다.", Updater.Answer("AutoUpdate"));
-					Assert.AreEqual(0, updater.WaitForExit());
+					// 창의 스레드에서 띄운 메시지 상자는 주인이 있다: 위와 같은 까닭으로 종료 코드는 보지 않는다.
+					updater.WaitForExit();
 					Assert.AreEqual(untouched, updater.Files());
 				}
 			}

@@ -72,11 +72,11 @@ namespace OMS_AutoUpdate.Tests
 		}
 
 		/// <summary>
-		/// 보이는 창과 컨트롤들의 제목(하나라도 보일 때까지 기다린다)
+		/// 보이는 창과 컨트롤들의 제목
 		/// </summary>
 		public static string[] WindowNames()
 		{
-			return Command("xdotool", "search --sync --onlyvisible --name . getwindowname %@").Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			return Command("xdotool", "search --onlyvisible --name . getwindowname %@").Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 		}
 
 		/// <summary>
