@@ -145,10 +145,10 @@ namespace OMS_AutoUpdate
 
         private void GetClose()
         {
-            const string a1 = "OMS Program Update 사용자 종료합니다.";
-            const string a2 = "OMS 프로그램이 업데이트 되어야 OMS가 실행 가능합니다.\n\n다시 OMS를 실행하여 주십시오";
-            SetNotice(a1);
-            System.Windows.Forms.MessageBox.Show(a2, "AutoUpdate",
+            const string exitNotice = "OMS Program Update 사용자 종료합니다.";
+            const string updateNeededMessage = "OMS 프로그램이 업데이트 되어야 OMS가 실행 가능합니다.\n\n다시 OMS를 실행하여 주십시오";
+            SetNotice(exitNotice);
+            System.Windows.Forms.MessageBox.Show(updateNeededMessage, "AutoUpdate",
                 System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
             Thread.Sleep(500);
             Environment.Exit(0);
@@ -171,12 +171,12 @@ namespace OMS_AutoUpdate
 
         private void GetVersion()
         {
-            const string a1 = "OMS 프로그램이 Update가 있는지 체크 중 입니다.";
-            const string a2 = "OMS 프로그램 업데이트 항목 가져오기 오류입니다.\n\n관리자에게 문의하여 주십시오.";
-            const string a3 = "OMS 프로그램 버젼 자료를 가져오는 중입니다.";
-            const string a4 = "OMS 프로그램 업데이트 항목은 총 {0}개 입니다.";
+            const string checkNotice = "OMS 프로그램이 Update가 있는지 체크 중 입니다.";
+            const string errorMessage = "OMS 프로그램 업데이트 항목 가져오기 오류입니다.\n\n관리자에게 문의하여 주십시오.";
+            const string versionNotice = "OMS 프로그램 버젼 자료를 가져오는 중입니다.";
+            const string countNotice = "OMS 프로그램 업데이트 항목은 총 {0}개 입니다.";
             
-            SetNotice(a1);
+            SetNotice(checkNotice);
 
             ds = dau.GetVersionScaning();
             String downloadFile = String.Empty;
@@ -184,12 +184,12 @@ namespace OMS_AutoUpdate
 
             if (ds == null)
             {
-                System.Windows.Forms.MessageBox.Show(a2, "AutoUpdate",
+                System.Windows.Forms.MessageBox.Show(errorMessage, "AutoUpdate",
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 GetClose();
             }
 
-            SetNotice(a3);
+            SetNotice(versionNotice);
 
             foreach (DataRow dRow in ds.Tables["dsVersion"].Rows)
             {
@@ -224,7 +224,7 @@ namespace OMS_AutoUpdate
             {
                 downloadList = new string[0];
             }
-            SetNotice(string.Format(a4, downloadList.Length));
+            SetNotice(string.Format(countNotice, downloadList.Length));
 
             if (downloadList.Length == 0)
             {
@@ -240,12 +240,12 @@ namespace OMS_AutoUpdate
 
         private void GetVersionAutoSelfUpdate()
         {
-            const string a1 = "AutoSelfUpdate Update가 있는지 체크 중 입니다.";
-            const string a2 = "AutoSelfUpdate 업데이트 항목 가져오기 오류입니다.\n\n관리자에게 문의하여 주십시오.";
-            const string a3 = "AutoSelfUpdate 버젼 자료를 가져오는 중입니다.";
-            const string a4 = "AutoSelfUpdate 업데이트 항목은 총 {0}개 입니다."; 
+            const string checkNotice = "AutoSelfUpdate Update가 있는지 체크 중 입니다.";
+            const string errorMessage = "AutoSelfUpdate 업데이트 항목 가져오기 오류입니다.\n\n관리자에게 문의하여 주십시오.";
+            const string versionNotice = "AutoSelfUpdate 버젼 자료를 가져오는 중입니다.";
+            const string countNotice = "AutoSelfUpdate 업데이트 항목은 총 {0}개 입니다."; 
 
-            SetNotice(a1);
+            SetNotice(checkNotice);
 
             ds = dau.GetVersionAutoSelfUpdateScaning();
             String downloadFile = String.Empty;
@@ -253,12 +253,12 @@ namespace OMS_AutoUpdate
 
             if (ds == null)
             {
-                System.Windows.Forms.MessageBox.Show(a2, "AutoUpdate",
+                System.Windows.Forms.MessageBox.Show(errorMessage, "AutoUpdate",
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 GetClose();
             }
 
-            SetNotice(a3);
+            SetNotice(versionNotice);
 
             foreach (DataRow dRow in ds.Tables["dsVersionAutoSelfUpdate"].Rows)
             {
@@ -286,7 +286,7 @@ namespace OMS_AutoUpdate
             {
                 downloadList = new string[0];
             }
-            SetNotice(string.Format(a4, downloadList.Length));
+            SetNotice(string.Format(countNotice, downloadList.Length));
 
             if (downloadList.Length == 0)
             {
@@ -307,15 +307,15 @@ namespace OMS_AutoUpdate
 
         private bool GetAutoUpdateVersionCheck()
 	    {
-            const string a1 = "OMS Program Update Checking Start...";
-            const string a2 = "AutoUpdate 프로그램 자체가 업데이트 있는지 체크...";
-            const string a3 = "AutoUpdate 프로그램 항목 가져오기 오류입니다.\n\n관리자에게 문의하여 주십시오.";
-            const string a4 = "AutoUpdate 프로그램 업데이트는 없음...";
-            const string a5 = "AutoUpdate 프로그램 업데이트가 존재합니다.";
+            const string startNotice = "OMS Program Update Checking Start...";
+            const string checkNotice = "AutoUpdate 프로그램 자체가 업데이트 있는지 체크...";
+            const string errorMessage = "AutoUpdate 프로그램 항목 가져오기 오류입니다.\n\n관리자에게 문의하여 주십시오.";
+            const string noUpdateNotice = "AutoUpdate 프로그램 업데이트는 없음...";
+            const string updateNotice = "AutoUpdate 프로그램 업데이트가 존재합니다.";
 
-            SetNotice(a1);
+            SetNotice(startNotice);
 
-		    SetNotice(a2);
+		    SetNotice(checkNotice);
             DataSet ds = new DataSet("VersionAutoUpdate");
             ds = dau.GetVersionAutoUpdateScaning();   
             int VerCount = 0;
@@ -323,7 +323,7 @@ namespace OMS_AutoUpdate
 
             if (ds == null)
             {
-                System.Windows.Forms.MessageBox.Show(a3, "AutoUpdate",
+                System.Windows.Forms.MessageBox.Show(errorMessage, "AutoUpdate",
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 GetClose();
             }
@@ -339,12 +339,12 @@ namespace OMS_AutoUpdate
             bool updateCheck;
             if (VerCount == 0)
             {
-                SetNotice(a4);
+                SetNotice(noUpdateNotice);
                 updateCheck = false;
             }
             else
             {
-                SetNotice(a5);
+                SetNotice(updateNotice);
                 updateCheck = true;
             }
 
@@ -353,18 +353,18 @@ namespace OMS_AutoUpdate
 
         private void GetAutoUpdateCheck()
         {
-            const string a1 = "AutoUpdate Program Update Checking Start...";
-            const string a2 = "\n\n관리자에게 문의하여 주십시오.";
-            const string a3 = "AutoUpdate 프로그램을 업데이트 하기 위하여 새로운 프로세스를 시작중입니다.";
+            const string startNotice = "AutoUpdate Program Update Checking Start...";
+            const string contactAdmin = "\n\n관리자에게 문의하여 주십시오.";
+            const string selfUpdateNotice = "AutoUpdate 프로그램을 업데이트 하기 위하여 새로운 프로세스를 시작중입니다.";
 
-            SetNotice(a1);
+            SetNotice(startNotice);
 
             try
             {
                 Thread.Sleep(700);
                 if (GetAutoUpdateVersionCheck())
                 {
-                    SetNotice(a3);
+                    SetNotice(selfUpdateNotice);
                     ProcessStartInfo sInfo = new ProcessStartInfo(dau.GetOMSAutoSelfUpdate_appName());
                     sInfo.WorkingDirectory = Path.GetDirectoryName(Application.StartupPath + @"\");
                     Process.Start(sInfo);
@@ -375,9 +375,9 @@ namespace OMS_AutoUpdate
                     GetVersion();
                 }
             }
-            catch (Exception oqe)
+            catch (Exception ee)
             {
-                System.Windows.Forms.MessageBox.Show(oqe.Message + a2, "AutoUpdate",
+                System.Windows.Forms.MessageBox.Show(ee.Message + contactAdmin, "AutoUpdate",
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 GetClose();
             }
@@ -385,8 +385,8 @@ namespace OMS_AutoUpdate
 
         private bool GetProcesCheck()
         {
-            const string a1 = "이미 OMS Update 프로그램이 실행중입니다.";
-            bool pT = false;
+            const string runningMessage = "이미 OMS Update 프로그램이 실행중입니다.";
+            bool running = false;
             int i = 0;
 
             System.Diagnostics.Process[] procesList = System.Diagnostics.Process.GetProcesses();
@@ -400,23 +400,23 @@ namespace OMS_AutoUpdate
             if (i > 1)
             {
                 this.Visible = false;
-                MessageBox.Show(this, a1,
+                MessageBox.Show(this, runningMessage,
                     "프로그램 중복 실행.", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
-                pT = true;
+                running = true;
             }
             else
             {
-                pT = false;
+                running = false;
             }
-            return pT;
+            return running;
         }
 
         public bool GetOMS_ProcesCheck()
         {
-            const string a1 = "이미 OMS 프로그램이 실행중입니다.\n\nOMS 프로그램을 종료하고 다시 실행하여 주십시오.";
+            const string runningMessage = "이미 OMS 프로그램이 실행중입니다.\n\nOMS 프로그램을 종료하고 다시 실행하여 주십시오.";
             int i = 0;
-            bool B;
+            bool running;
 
             System.Diagnostics.Process[] procesList = System.Diagnostics.Process.GetProcesses();
 
@@ -429,16 +429,16 @@ namespace OMS_AutoUpdate
             if (i > 0)
             {
                 this.Visible = false;
-                MessageBox.Show(this, a1,
+                MessageBox.Show(this, runningMessage,
                     "프로그램 중복 실행.", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 
-				B = true;
+				running = true;
             }
             else
             {
-                B = false;
+                running = false;
             }
-            return B;
+            return running;
         }
 
         public void ShowStatusForm()
@@ -464,7 +464,7 @@ namespace OMS_AutoUpdate
 
         private void statusForm_statusFormClose(bool m_closeBit, string m_startUpdate)
         {
-            const string a1 = "정상적인 업데이트를 완료하였습니다.";
+            const string completedNotice = "정상적인 업데이트를 완료하였습니다.";
             
             if (!m_closeBit)
             {
@@ -473,7 +473,7 @@ namespace OMS_AutoUpdate
             }
             else
             {
-                SetNotice(a1);
+                SetNotice(completedNotice);
 
                 if (m_startUpdate == "Version")
                 {
