@@ -278,8 +278,8 @@ namespace OMS_AutoUpdate
 		private void SetStatus(int currCount, int totalCount, long currSize, long currSizeForThisFile, long totalSize, long currFileSize, string currFileName)
 		{
 			//현재 프로그레스 바를 증가시킨다.
-			int currValue = totalSize > 0 ? (int)Math.Min(100, ((long)100 * currSize) / totalSize) : 0;
-			int currValueForThisFile = currFileSize > 0 ? (int)Math.Min(100, ((long)100 * currSizeForThisFile) / currFileSize) : 0;
+			int currValue = totalSize > 0 ? (int)Math.Min(100, (100 * currSize) / totalSize) : 0;
+			int currValueForThisFile = currFileSize > 0 ? (int)Math.Min(100, (100 * currSizeForThisFile) / currFileSize) : 0;
 			
 			SetLabelFile(string.Format("{0} 파일 다운로드중. {1}% 완료", currFileName, currValueForThisFile));
 			SetLabelTotal(string.Format("전체 {0}% 완료. ({1}/{2}개 진행중) {3}/{4} KByte"
@@ -307,7 +307,7 @@ namespace OMS_AutoUpdate
 				for(int i = 0; i < downloadList.Length; i++)
 				{
 					//파일의 크기를 읽어온다.
-					WebRequest request = WebRequest.Create(updatePath + "/" + downloadList[i]);;//경로(Exe가 다운되는곳)
+					WebRequest request = WebRequest.Create(updatePath + "/" + downloadList[i]);//경로(Exe가 다운되는곳)
 					WebResponse response = request.GetResponse();
 					fileSizeList[i] = response.ContentLength;
 					response.Close();
@@ -329,17 +329,17 @@ namespace OMS_AutoUpdate
 					using(FileStream fs = new FileStream(targetPath, FileMode.Create))
 					{
 					//파일을 다운로드한다.
-					long currivedSize = 0;
+					long currSizeForThisFile = 0;
 					byte[] data = new byte[1024];					
 					while(true)
 					{
-						int len = resStream.Read(data, 0, 1024);
+						int len = resStream.Read(data, 0, data.Length);
 						if(len > 0)
 						{
 							fs.Write(data, 0, len);
 							totalSize += len;
-							currivedSize += len;
-							SetStatus(i + 1, downloadList.Length, totalSize, currivedSize, GetAllFileSize()
+							currSizeForThisFile += len;
+							SetStatus(i + 1, downloadList.Length, totalSize, currSizeForThisFile, GetAllFileSize()
 								, fileSizeList[i], downloadList[i]);
 						}
 						else
@@ -380,7 +380,7 @@ namespace OMS_AutoUpdate
 				for(int i = 0; i < downloadList.Length; i++)
 				{
 					//파일의 크기를 읽어온다.
-					WebRequest request = WebRequest.Create(updatePath + "/" + downloadList[i]);;//경로(Exe가 다운되는곳)
+					WebRequest request = WebRequest.Create(updatePath + "/" + downloadList[i]);//경로(Exe가 다운되는곳)
 					WebResponse response = request.GetResponse();
 					fileSizeList[i] = response.ContentLength;
 					response.Close();
@@ -402,17 +402,17 @@ namespace OMS_AutoUpdate
 					using(FileStream fs = new FileStream(targetPath, FileMode.Create))
 					{
 					//파일을 다운로드한다.
-					long currivedSize = 0;
+					long currSizeForThisFile = 0;
 					byte[] data = new byte[1024];					
 					while(true)
 					{
-						int len = resStream.Read(data, 0, 1024);
+						int len = resStream.Read(data, 0, data.Length);
 						if(len > 0)
 						{
 							fs.Write(data, 0, len);
 							totalSize += len;
-							currivedSize += len;
-							SetStatus(i + 1, downloadList.Length, totalSize, currivedSize, GetAllFileSize()
+							currSizeForThisFile += len;
+							SetStatus(i + 1, downloadList.Length, totalSize, currSizeForThisFile, GetAllFileSize()
 								, fileSizeList[i], downloadList[i]);
 						}
 						else
