@@ -316,8 +316,7 @@ namespace OMS_AutoUpdate
             SetNotice(startNotice);
 
 		    SetNotice(checkNotice);
-            DataSet ds = new DataSet("VersionAutoUpdate");
-            ds = dau.GetVersionAutoUpdateScaning();   
+            DataSet ds = dau.GetVersionAutoUpdateScaning();   
             int VerCount = 0;
             string  OMS_VersionFile = Application.StartupPath + @"\" + dau.GetOMS_VersionFile();
 
@@ -393,7 +392,7 @@ namespace OMS_AutoUpdate
 
             foreach (System.Diagnostics.Process proc in procesList)
             {
-                if (proc.ProcessName.ToString().Equals("OMS_AutoUpdate"))
+                if (proc.ProcessName.Equals("OMS_AutoUpdate"))
                     i += 1;
             }
 
@@ -422,7 +421,7 @@ namespace OMS_AutoUpdate
 
             foreach (System.Diagnostics.Process proc in procesList)
             {
-                if (proc.ProcessName.ToString().Equals("OMS_Client"))
+                if (proc.ProcessName.Equals("OMS_Client"))
                     i += 1;
             }
 
