@@ -3,11 +3,17 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text;
+using Mono.Unix;
+using Mono.Unix.Native;
 
 class OmsProgram
 {
 	static void Main()
 	{
-		File.AppendAllText("started.log", Path.GetFileName(Assembly.GetEntryAssembly().Location) + Environment.NewLine);
+		byte[] line = Encoding.UTF8.GetBytes(Path.GetFileName(Assembly.GetEntryAssembly().Location) + Environment.NewLine);
+		// O_APPEND: 함께 시작된 대체물들이 서로의 줄을 덮어쓰지 않게 한 번의 쓰기로 끝에 붙인다.
+		using(UnixStream log = new UnixFileInfo("started.log").Open(OpenFlags.O_WRONLY | OpenFlags.O_APPEND | OpenFlags.O_CREAT, FilePermissions.DEFFILEMODE))
+			log.Write(line, 0, line.Length);
 	}
 }

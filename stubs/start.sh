@@ -6,7 +6,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 mkdir -p run
 for name in OMS_Client OMS_AutoSelfUpdate OMS_UpdateNoticeShow; do
-  mcs -nologo -out:files/$name.exe OmsProgram.cs
+  mcs -nologo -r:Mono.Posix -out:files/$name.exe OmsProgram.cs
 done
 fastcgi-mono-server4 /applications=/:"$PWD" /socket=tcp:127.0.0.1:9081 > run/fastcgi.log 2>&1 &
 echo $! > run/pids
